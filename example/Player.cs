@@ -57,8 +57,8 @@ namespace JuicyCalculator.Example
                     part.name = field.Name;
                     field.SetValue(game, part);
                 }
-            foreach (string key in KeyNames)
-                Part<List<RectTransform>>(game, "keys").Add(new RectTransform { name = "Key " + key });
+            List<RectTransform> keys = Part<List<RectTransform>>(game, "keys");
+            foreach (string key in KeyNames) keys.Add(new RectTransform { name = "Key " + key });
             Image[] sparks = Part<Image[]>(game, "sparks");
             for (int i = 0; i < sparks.Length; i++) sparks[i] = new Image { name = "Spark" };
             Part<Text>(game, "overlayTitle").text = "Juicy Calculator";

@@ -21,15 +21,6 @@ namespace JuicyCalculator.Tests
         }
 
         [Fact]
-        public void RightAnswerScoresAndExtendsTheStreak()
-        {
-            RunState run = new RunState(1);
-            float bonus;
-            Assert.Equal(100, Right(run, out bonus));
-            Assert.Equal(new[] { 100, 1, 1, 1, 3 }, new[] { run.Score, run.Streak, run.LongestStreak, run.Solved, run.Lives });
-        }
-
-        [Fact]
         public void WrongAnswerCostsALifeAndResetsTheStreak()
         {
             RunState run = new RunState(1);
@@ -40,13 +31,14 @@ namespace JuicyCalculator.Tests
         }
 
         [Fact]
-        public void MultiplierStepsEveryThreeInARowUpToFour()
+        public void RightAnswersScoreByAMultiplierThatStepsEveryThreeInARowUpToFour()
         {
             RunState run = new RunState(1);
             List<int> points = new List<int>();
             float bonus;
             for (int i = 0; i < 12; i++) points.Add(Right(run, out bonus));
             Assert.Equal(new[] { 100, 100, 200, 200, 200, 300, 300, 300, 400, 400, 400, 400 }, points);
+            Assert.Equal(new[] { 3300, 12, 12, 12, 3 }, new[] { run.Score, run.Streak, run.LongestStreak, run.Solved, run.Lives });
         }
 
         [Fact]
