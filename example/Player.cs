@@ -77,6 +77,10 @@ namespace JuicyCalculator.Example
 
         public static T Part<T>(CalculatorGame game, string name) { return (T)typeof(CalculatorGame).GetField(name, Members).GetValue(game); }
 
+        public static string Shown(CalculatorGame game, string name) { return Part<Text>(game, name).text; }
+
+        public static bool Active(CalculatorGame game, string name) { return Part<RectTransform>(game, name).gameObject.activeSelf; }
+
         private static string Paint(string text, Color color)
         {
             return string.Format("\u001b[38;2;{0};{1};{2}m{3}\u001b[0m", Mathf.RoundToInt(color.r * 255), Mathf.RoundToInt(color.g * 255), Mathf.RoundToInt(color.b * 255), text);
@@ -91,16 +95,16 @@ namespace JuicyCalculator.Example
         private static string Draw(CalculatorGame game)
         {
             StringBuilder screen = new StringBuilder();
-            screen.AppendFormat("[m] {0}    Ctrl+C quits\n\n", Part<Text>(game, "muteLabel").text);
-            if (Part<RectTransform>(game, "overlay").gameObject.activeSelf)
-                screen.AppendFormat("{0}\n\n{1}\n\n[ {2} ]  Enter\n", Part<Text>(game, "overlayTitle").text, Part<Text>(game, "overlayCopy").text, Part<Text>(game, "startLabel").text);
-            if (Part<RectTransform>(game, "device").gameObject.activeSelf)
+            screen.AppendFormat("[m] {0}    Ctrl+C quits\n\n", Shown(game, "muteLabel"));
+            if (Active(game, "overlay"))
+                screen.AppendFormat("{0}\n\n{1}\n\n[ {2} ]  Enter\n", Shown(game, "overlayTitle"), Shown(game, "overlayCopy"), Shown(game, "startLabel"));
+            if (Active(game, "device"))
             {
                 Text seconds = Part<Text>(game, "seconds"), feedback = Part<Text>(game, "feedback");
-                screen.AppendFormat("SCORE {0}   {1}   LIVES {2}   {3}\n", Part<Text>(game, "score").text, Part<Text>(game, "combo").text, Part<Text>(game, "life").text, Paint(seconds.text, seconds.color));
+                screen.AppendFormat("SCORE {0}   {1}   LIVES {2}   {3}\n", Shown(game, "score"), Shown(game, "combo"), Shown(game, "life"), Paint(seconds.text, seconds.color));
                 screen.Append(Bar("clock", Part<Slider>(game, "clock").value, Part<Image>(game, "clockFill").color));
                 screen.Append(Bar("health", Part<Slider>(game, "health").value, Part<Image>(game, "healthFill").color));
-                screen.AppendFormat("\n    {0}\n    {1}\n    {2}\n", Part<Text>(game, "equation").text, Part<Text>(game, "entry").text, Paint(feedback.text, feedback.color));
+                screen.AppendFormat("\n    {0}\n    {1}\n    {2}\n", Shown(game, "equation"), Shown(game, "entry"), Paint(feedback.text, feedback.color));
             }
             AudioSource speaker = Part<AudioSource>(game, "speaker");
             if (speaker.isPlaying) screen.AppendFormat("\nspeaker: {0}\n", speaker.clip.name);

@@ -4,6 +4,7 @@ using JuicyCalculator.Example;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static JuicyCalculator.Example.Player;
 
 namespace JuicyCalculator.Tests
 {
@@ -26,10 +27,6 @@ namespace JuicyCalculator.Tests
             Player.Frame(game, Frame, "", KeyCode.Return);
             return game;
         }
-
-        private static string Shown(CalculatorGame game, string name) { return Player.Part<Text>(game, name).text; }
-
-        private static bool Active(CalculatorGame game, string name) { return Player.Part<RectTransform>(game, name).gameObject.activeSelf; }
 
         // Types the answer to the equation on screen, moved by offset, and Enter in one frame.
         private static void Answer(CalculatorGame game, int offset)
