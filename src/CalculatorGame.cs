@@ -297,20 +297,20 @@ namespace JuicyCalculator
         {
             int rate = 22050, frames = Mathf.RoundToInt(duration * rate);
             float[] data = new float[frames];
-            int note = frames / notes.Length;
+            int noteFrames = frames / notes.Length;
             for (int i = 0; i < frames; i++)
             {
                 // Integer division leaves a few frames over. For example, 0.055 s at 22050 Hz
                 // gives 1213 frames, so two notes get 606 each and 1 frame is left. That frame is
                 // folded into the last note; its progress clamps to 1, so the envelope makes it
                 // silent.
-                int tone = Mathf.Min(i / note, notes.Length - 1);
-                float second = (i - tone * note) / (float)rate;
-                float progress = Mathf.Clamp01((i - tone * note) / (float)note);
+                int noteIndex = Mathf.Min(i / noteFrames, notes.Length - 1);
+                float elapsed = (i - noteIndex * noteFrames) / (float)rate;
+                float progress = Mathf.Clamp01((i - noteIndex * noteFrames) / (float)noteFrames);
                 // The attack reaches full volume at 5% of each note, then decays as (1 -
                 // progress)^1.6. The peak sample stays near (1 + 0.22) × 0.28 ≈ 0.34.
                 float envelope = Mathf.Min(progress * 20, 1) * Mathf.Pow(1 - progress, 1.6f);
-                float phase = 2 * Mathf.PI * notes[tone] * second;
+                float phase = 2 * Mathf.PI * notes[noteIndex] * elapsed;
                 data[i] = (Mathf.Sin(phase) + .22f * Mathf.Sin(phase * 2)) * envelope * .28f;
             }
             AudioClip clip = AudioClip.Create(title, frames, 1, rate, false);
