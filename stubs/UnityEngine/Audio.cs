@@ -5,14 +5,13 @@ namespace UnityEngine
     public sealed class AudioClip
     {
         public string name;
-        public int frequency;
         private float[] data;
 
         public int samples { get { return data.Length; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, frequency = frequency, data = new float[lengthSamples * channels] };
+            return new AudioClip { name = name, data = new float[lengthSamples * channels] };
         }
 
         public void SetData(float[] data, int offsetSamples) { System.Array.Copy(data, 0, this.data, offsetSamples, data.Length); }
